@@ -113,3 +113,60 @@ static class Compatibility
     /// </summary>
     static void Method(Type type,string name,Type expected){var method=type.GetMethod(name,BindingFlags.Instance|BindingFlags.Public|BindingFlags.NonPublic,null,Type.EmptyTypes,null);if(method==null||method.ReturnType!=expected)throw new NotSupportedException("Unsupported fishing API method: "+type.Name+"."+name);}
 }
+
+sealed record Catch(string Prefab,int Weight,string Key);
+sealed class Conversion{internal string Output;internal int Amount;internal bool Any;internal Dictionary<string,int> Inputs=new(StringComparer.Ordinal);}
+static class Rules
+{
+    internal static readonly Catch[] Catalog={new("Fish1",100,""),new("Fish2",80,"defeated_eikthyr"),new("Fish5",60,"defeated_gdking"),
+        new("Fish3",50,"defeated_bonemass"),new("Fish6",40,"defeated_bonemass"),new("Fish8",30,"defeated_bonemass"),new("Fish4_cave",40,"defeated_bonemass"),
+        new("Fish7",40,"defeated_dragon"),new("Fish12",30,"defeated_goblinking"),new("Fish11",20,"defeated_queen"),new("Fish9",10,"defeated_fader"),new("Fish10",10,"defeated_fader")};
+    // Items on a path from a root to an eater, each input leading to its output.
+    internal static HashSet<string> FoodChain(IEnumerable<string> roots,IEnumerable<string> eaters,IEnumerable<Conversion> conversions)
+    {
+        HashSet<string> reached=new(roots),leading=new(eaters);
+        for(var grown=true;grown;)
+        {
+            grown=false;
+            foreach(var c in conversions)
+            {
+                if(c.Inputs.Keys.Any(reached.Contains))grown|=reached.Add(c.Output);
+                if(leading.Contains(c.Output))foreach(var input in c.Inputs.Keys)grown|=leading.Add(input);
+            }
+        }
+        reached.IntersectWith(leading);
+        return reached;
+    }
+    // Roots hold 1. Each step, an output still unweighed takes its weighed inputs' holding (their sum, or the
+    // cheapest where one is enough) shared among its amount, rounded up; the step's cheapest conversion wins.
+    internal static Dictionary<string,long> FoodWeights(IEnumerable<string> roots,IEnumerable<Conversion> conversions)
+    {
+        var weights=roots.Distinct().ToDictionary(x=>x,_=>1L,StringComparer.Ordinal);
+        for(var found=new Dictionary<string,long>();;found.Clear())
+        {
+            foreach(var c in conversions.Where(c=>!weights.ContainsKey(c.Output)))
+            {
+                var held=c.Inputs.Where(i=>weights.ContainsKey(i.Key)).Select(i=>checked(weights[i.Key]*i.Value)).ToList();
+                if(held.Count==0)continue;
+                var units=checked((c.Any?held.Min():held.Sum())+c.Amount-1)/c.Amount;
+                if(!found.TryGetValue(c.Output,out var old)||units<old)found[c.Output]=units;
+            }
+            if(found.Count==0)return weights;
+            foreach(var item in found)weights[item.Key]=item.Value;
+        }
+    }
+}
+[BepInPlugin(GUID,"BalancedFisherman","1.0.0")]
+sealed class Plugin:BaseUnityPlugin
+{
+    const string GUID="Solrerix.BalancedFisherman";
+    void Awake()
+    {
+        var version=BepInEx.Bootstrap.Chainloader.PluginInfos["fishing.dock"].Metadata.Version;
+        if(!Compatibility.SupportedVersion(version))throw new NotSupportedException("Unsupported fishing dock version: "+version);
+        Compatibility.RequireApi(typeof(FishingDock.Dock),typeof(FishingDock.DockContainer),typeof(ZNetView),typeof(GameObject));
+        new Harmony(GUID).PatchAll();
+    }
+    [HarmonyPatch(typeof(ZNetScene),nameof(ZNetScene.Awake))]
+    static class Export{static void Postfix()=>CatchRegistry.Build().Export(Path.Combine(Paths.ConfigPath,GUID+".tsv"));}
+}
