@@ -15,14 +15,14 @@ plugin.GetMethod("Awake",BindingFlags.Instance|BindingFlags.NonPublic).Invoke(ne
 var db=new GameObject("_GameMain").AddComponent<ObjectDB>();
 ItemDrop Item(string name,string text,ItemType type)
 {
-    var drop=new GameObject(name).AddComponent<ItemDrop>();
-    drop.m_itemData.m_shared=new(){m_name="$item_"+name.ToLowerInvariant(),m_itemType=type,m_food=type==ItemType.Consumable?25:0};
-    Localization.instance.m_translations["item_"+name.ToLowerInvariant()]=text;
+    var drop=new GameObject(name).AddComponent<ItemDrop>();var token="item_"+name.ToLowerInvariant();
+    drop.m_itemData.m_shared=new(){m_name="$"+token,m_itemType=type,m_food=type==ItemType.Consumable?25:0};
+    Localization.instance.m_translations[token]=text;
     db.m_items.Add(drop.gameObject);
     return drop;
 }
-foreach(var fish in "Fish1 Perch,Fish2 Pike,Fish3 Tuna,Fish4_cave Tetra,Fish5 Troll fish,Fish6 Giant herring,Fish7 Grouper,Fish8 Coral cod,Fish9 Anglerfish,Fish10 Northern salmon,Fish11 Magmafish,Fish12 Pufferfish".Split(','))
-    Item(fish.Split(' ',2)[0],fish.Split(' ',2)[1],ItemType.Material);
+foreach(var fish in "Fish1 Perch,Fish2 Pike,Fish3 Tuna,Fish4_cave Tetra,Fish5 Troll fish,Fish6 Giant herring,Fish7 Grouper,Fish8 Coral cod,Fish9 Anglerfish,Fish10 Northern salmon,Fish11 Magmafish,Fish12 Pufferfish".Split(',').Select(f=>f.Split(' ',2)))
+    Item(fish[0],fish[1],ItemType.Material);
 var station=new GameObject("piece_cookingstation").AddComponent<CookingStation>();
 station.m_conversion.Add(new(){m_from=Item("FishRaw","Raw fish",ItemType.Material),m_to=Item("FishCooked","Cooked fish",ItemType.Consumable)});
 var scene=new GameObject("_NetScene").AddComponent<ZNetScene>();

@@ -16,9 +16,9 @@ public class ItemDrop:MonoBehaviour
         public class SharedData{public string m_name;public ItemType m_itemType;public float m_food,m_foodStamina,m_foodEitr;}
     }
 }
-public class Recipe:Object{public ItemDrop m_item;public int m_amount=1;public bool m_enabled=true,m_requireOnlyOneIngredient;public Piece.Requirement[] m_resources;}
-public class Piece:MonoBehaviour{public class Requirement{public ItemDrop m_resItem;public int m_amount=1;}}
-public class ItemConversion{public ItemDrop m_from,m_to;public int m_producedItems=1;}
+public class Recipe:Object{public ItemDrop m_item;public int m_amount;public bool m_enabled,m_requireOnlyOneIngredient;public Piece.Requirement[] m_resources;}
+public class Piece:MonoBehaviour{public class Requirement{public ItemDrop m_resItem;public int m_amount;}}
+public class ItemConversion{public ItemDrop m_from,m_to;public int m_producedItems;}
 public class Station:MonoBehaviour{public List<ItemConversion> m_conversion=new();}
 public class CookingStation:Station{}
 public class Smelter:Station{}
