@@ -100,18 +100,18 @@ sealed class CatchRegistry
 }
 static class Compatibility
 {
-    const BindingFlags Fields=BindingFlags.Instance|BindingFlags.Public|BindingFlags.NonPublic;
+    const BindingFlags Members=BindingFlags.Instance|BindingFlags.Public|BindingFlags.NonPublic;
     internal static bool SupportedVersion(Version version)=>version!=null && version.Major==0 && version.Minor==8 && version.Build==5 && version.Revision<=0;
     internal static void RequireApi(Type dock,Type container,Type view,Type gameObject)
     {
         Field(dock,"m_targetContainer",container);Field(dock,"m_productionEffect",gameObject);Method(dock,"UpdateFishProduction",typeof(void));
         Field(container,"m_nview",view);Method(container,"Load",typeof(bool));Method(container,"Save",typeof(void));Method(container,"Awake",typeof(void));Method(container,"OnDestroyed",typeof(void));Method(container,"GetHoverText",typeof(string));
     }
-    static void Field(Type type,string name,Type expected){var field=type.GetField(name,Fields);if(field==null||field.FieldType!=expected)throw new NotSupportedException("Unsupported fishing API field: "+type.Name+"."+name);}
+    static void Field(Type type,string name,Type expected){var field=type.GetField(name,Members);if(field==null||field.FieldType!=expected)throw new NotSupportedException("Unsupported fishing API field: "+type.Name+"."+name);}
     /// <summary>
     /// Only parameterless overloads are matched, and the return type must be exact.
     /// </summary>
-    static void Method(Type type,string name,Type expected){var method=type.GetMethod(name,BindingFlags.Instance|BindingFlags.Public|BindingFlags.NonPublic,null,Type.EmptyTypes,null);if(method==null||method.ReturnType!=expected)throw new NotSupportedException("Unsupported fishing API method: "+type.Name+"."+name);}
+    static void Method(Type type,string name,Type expected){var method=type.GetMethod(name,Members,null,Type.EmptyTypes,null);if(method==null||method.ReturnType!=expected)throw new NotSupportedException("Unsupported fishing API method: "+type.Name+"."+name);}
 }
 
 sealed record Catch(string Prefab,int Weight,string Key);
