@@ -12,7 +12,7 @@ public class ItemDrop:MonoBehaviour
     public class ItemData
     {
         public GameObject m_dropPrefab;public SharedData m_shared=new();
-        public enum ItemType{Material,Consumable,OneHandedWeapon}
+        public enum ItemType{Material,Consumable}
         public class SharedData{public string m_name;public ItemType m_itemType;public float m_food,m_foodStamina,m_foodEitr;}
     }
 }

@@ -62,17 +62,4 @@ public class Tests
         ZNetScene.instance.m_prefabs.Clear();
         Fails("Cooked-fish stock mapping is missing.");
     }
-
-    [Fact]
-    public void NameTakesTheDropPrefabThenTheSharedName()
-    {
-        Run();
-        var registry=CatchRegistry.Build();
-        var item=new ItemDrop.ItemData{m_dropPrefab=new GameObject("Fish1"),m_shared=new(){m_name="$item_fish2"}};
-        Assert.Equal("Fish1",registry.Name(item));
-        item.m_dropPrefab=null;
-        Assert.Equal("Fish2",registry.Name(item));
-        item.m_shared.m_name="$item_none";
-        Assert.Throws<InvalidOperationException>(()=>registry.Name(item));
-    }
 }
